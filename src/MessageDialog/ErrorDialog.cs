@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
@@ -18,9 +17,8 @@ namespace MessageDialog
         {
             this.DialogBorder.Background = new SolidColorBrush(Color.FromArgb(255, 90, 0, 0));
             this.TextMessage.Foreground = new SolidColorBrush(Colors.Yellow);
-            // Only OK is ever shown, whatever Buttons is. DefaultResult is not passed on, so a
-            // timeout reports the base default, Cancel.
-            base.Show(LayoutRoot,AppBar,Msg,Timeout,DialogBoxButton.OK);
+            // Only OK is ever shown, whatever Buttons is; a timeout reports DefaultResult.
+            base.Show(LayoutRoot,AppBar,Msg,Timeout,DialogBoxButton.OK,DefaultResult);
         }
     }
 }

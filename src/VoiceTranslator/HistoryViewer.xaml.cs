@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
 
@@ -9,11 +8,14 @@ namespace VoiceTranslator
     public partial class HistoryViewer : PhoneApplicationPage
     {
         /// <summary>
-        /// Nothing here fills historyList; its items must expose Time, OSample and TSample.
+        /// Shows the saved history; its items expose Time, OSample and TSample. The history loads
+        /// on a worker and stays null until then.
         /// </summary>
         public HistoryViewer()
         {
             InitializeComponent();
+            if (AppSettings.history != null)
+                historyList.ItemsSource = AppSettings.history;
         }
     }
 }
