@@ -88,6 +88,7 @@ namespace WindowsPhone
             }
             else
             {
+                Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseClosing();
                 End(null);
             }
         }

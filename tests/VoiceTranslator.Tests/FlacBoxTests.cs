@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using FlacBox;
@@ -26,8 +25,8 @@ namespace VoiceTranslator.Tests
             {
                 string flac = Encode(samples);
                 string raw = flac + ".raw";
-                Run("-t -s " + flac);
-                Run("-d -f -s --force-raw-format --endian=little --sign=signed -o " + raw + " " + flac);
+                Phones.Run("flac", "-t -s " + flac);
+                Phones.Run("flac", "-d -f -s --force-raw-format --endian=little --sign=signed -o " + raw + " " + flac);
                 byte[] bytes = File.ReadAllBytes(raw);
                 short[] decoded = new short[bytes.Length / 2];
                 Buffer.BlockCopy(bytes, 0, decoded, 0, bytes.Length);
@@ -84,13 +83,6 @@ namespace VoiceTranslator.Tests
                     stream.Write(bytes, i, Math.Min(7, bytes.Length - i));
             }
             return path;
-        }
-
-        static void Run(string arguments)
-        {
-            Process flac = Process.Start("flac", arguments);
-            flac.WaitForExit();
-            Assert.Equal(0, flac.ExitCode);
         }
     }
 }
