@@ -196,7 +196,6 @@ namespace System.Windows
         public double Height { get; set; }
         public Thickness Margin { get; set; }
         public ResourceDictionary Resources { get; set; }
-        public object Tag { get; set; }
 
         public object DataContext
         {

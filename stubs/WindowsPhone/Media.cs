@@ -36,18 +36,11 @@ namespace System.Windows.Media
         {
             return new Color { A = a, R = r, G = g, B = b };
         }
-
-        public override string ToString()
-        {
-            return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
-        }
     }
 
     public static class Colors
     {
-        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
         public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }

@@ -75,19 +75,9 @@ namespace System.Windows.Navigation
             _frame = frame;
         }
 
-        public bool CanGoBack
-        {
-            get { return _frame.CanGoBack; }
-        }
-
         public bool Navigate(Uri source)
         {
             return _frame.Navigate(source);
-        }
-
-        public void GoBack()
-        {
-            _frame.GoBack();
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using PhoneHost;
 using WindowsPhone;
@@ -289,9 +288,9 @@ namespace VoiceTranslator.Tests
                 phone = null;
             }
             string said = output.ToString();
-            Assert.Equal(1, Regex.Matches(said, "Update information").Count);
-            Assert.Equal(1, Regex.Matches(said, "开发者的话").Count);
-            Assert.Equal(1, Regex.Matches(said, "MarketplaceReviewTask").Count);
+            Assert.Single(Regex.Matches(said, "Update information"));
+            Assert.Single(Regex.Matches(said, "开发者的话"));
+            Assert.Single(Regex.Matches(said, "MarketplaceReviewTask"));
             Assert.True(said.IndexOf("开发者的话") < said.IndexOf("MarketplaceReviewTask"));
         }
 

@@ -43,7 +43,7 @@ namespace VoiceTranslator.Tests
         /// </summary>
         internal static void EmptyStore()
         {
-            System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Clear();
+            IsolatedStorageSettings.ApplicationSettings.Clear();
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                 Empty(store, "");
             AppSettings.history = null;
