@@ -14,10 +14,9 @@ namespace WindowsPhone
 
         public static void FeedMicrophone(string wavPath)
         {
-            int byteRate;
             using (Stream stream = File.OpenRead(wavPath))
             {
-                Microphone.Default.Feed(ReadWav(stream, out byteRate));
+                Microphone.Default.Feed(ReadWav(stream));
             }
         }
 
@@ -42,11 +41,10 @@ namespace WindowsPhone
         }
 
         // The samples of a PCM WAV: the bytes of its data chunk.
-        internal static byte[] ReadWav(Stream stream, out int byteRate)
+        internal static byte[] ReadWav(Stream stream)
         {
             BinaryReader reader = new BinaryReader(stream);
             reader.ReadBytes(12);
-            byteRate = 0;
             while (true)
             {
                 string id = new string(reader.ReadChars(4));
@@ -55,11 +53,7 @@ namespace WindowsPhone
                 {
                     return reader.ReadBytes(size);
                 }
-                byte[] chunk = reader.ReadBytes(size + (size & 1));
-                if (id == "fmt ")
-                {
-                    byteRate = BitConverter.ToInt32(chunk, 8);
-                }
+                reader.ReadBytes(size + (size & 1));
             }
         }
     }

@@ -127,22 +127,18 @@ namespace Microsoft.Xna.Framework.Audio
     {
         private readonly string _name;
 
-        private SoundEffect(string name, TimeSpan duration)
+        private SoundEffect(string name)
         {
             _name = name;
-            Duration = duration;
         }
 
         public static float MasterVolume { get; set; } = 1;
 
-        public TimeSpan Duration { get; private set; }
-
         public static SoundEffect FromStream(Stream stream)
         {
-            int byteRate;
-            byte[] data = WindowsPhone.Devices.ReadWav(stream, out byteRate);
+            WindowsPhone.Devices.ReadWav(stream);
             FileStream file = stream as FileStream;
-            return new SoundEffect(file != null ? Path.GetFileName(file.Name) : "played", TimeSpan.FromSeconds((double)data.Length / byteRate));
+            return new SoundEffect(file != null ? Path.GetFileName(file.Name) : "played");
         }
 
         public bool Play(float volume, float pitch, float pan)
