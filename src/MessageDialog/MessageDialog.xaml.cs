@@ -13,7 +13,8 @@ namespace MessageDialog
     public partial class MessageDialog : UserControl
     {
         /// <summary>
-        /// Created anew by each Show with a positive timeout, and stopped by Hide.
+        /// Created anew by each Show with a positive timeout, which stops the one before, and
+        /// stopped by Hide.
         /// </summary>
         private DispatcherTimer hideTimer;
         private Grid layoutRoot;
@@ -67,11 +68,12 @@ namespace MessageDialog
 		/// <param name="DefaultResult">The result to provide if the dialog is closed by the timeout</param>
 		public virtual void Show(Grid LayoutRoot, IApplicationBar AppBar, String Msg = "", Int32 Timeout = 0, DialogBoxButton Buttons = DialogBoxButton.OK, MessageBoxResult DefaultResult = System.Windows.MessageBoxResult.Cancel)
         {
-            // Buttons is a flag set, and each button missing from it is collapsed.
-            if ((Buttons & DialogBoxButton.OK) == 0) OkButton.Visibility = Visibility.Collapsed;
-            if ((Buttons & DialogBoxButton.Cancel) == 0) CancelButton.Visibility = Visibility.Collapsed;
-            if ((Buttons & DialogBoxButton.Yes) == 0) YesButton.Visibility = Visibility.Collapsed;
-            if ((Buttons & DialogBoxButton.No) == 0) NoButton.Visibility = Visibility.Collapsed;
+            // Buttons is a flag set: each button in it is shown, and each button missing from it is
+            // collapsed.
+            OkButton.Visibility = (Buttons & DialogBoxButton.OK) == 0 ? Visibility.Collapsed : Visibility.Visible;
+            CancelButton.Visibility = (Buttons & DialogBoxButton.Cancel) == 0 ? Visibility.Collapsed : Visibility.Visible;
+            YesButton.Visibility = (Buttons & DialogBoxButton.Yes) == 0 ? Visibility.Collapsed : Visibility.Visible;
+            NoButton.Visibility = (Buttons & DialogBoxButton.No) == 0 ? Visibility.Collapsed : Visibility.Visible;
 
             // Store a reference to the layout root
             layoutRoot = LayoutRoot;
@@ -96,6 +98,7 @@ namespace MessageDialog
             {
                 // A timeout of zero or less starts no timer, so only a button press closes the
                 // dialog.
+                if (hideTimer != null) hideTimer.Stop();
                 hideTimer = new DispatcherTimer();
                 hideTimer.Interval = TimeSpan.FromSeconds(Timeout);
                 // Hide stops this timer, so the tick fires once and reports defaultResult rather

@@ -56,6 +56,12 @@ namespace VoiceTranslator.Tests
             Assert.True(layoutRoot.IsHitTestVisible);
             Assert.True(appBar.IsVisible);
             Assert.False(((System.Windows.Controls.Primitives.Popup)dialog.FindName("PopupBox")).IsOpen);
+
+            // Shown again, the same dialog shows the buttons it collapsed before.
+            Show(dialog, 0, DialogBoxButton.OKCancel, MessageBoxResult.Cancel);
+            Assert.Equal(System.Windows.Visibility.Visible, Visibility(dialog, "OkButton"));
+            Assert.Equal(System.Windows.Visibility.Visible, Visibility(dialog, "CancelButton"));
+            Assert.Equal(System.Windows.Visibility.Collapsed, Visibility(dialog, "YesButton"));
         }
 
         [Fact]
