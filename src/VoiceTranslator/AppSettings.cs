@@ -139,7 +139,7 @@ namespace VoiceTranslator
 
             catch
             {
-                isfSettings.Add(Key, value);
+                isfSettings[Key] = value;
                 valueChanged = true;
             }
             return valueChanged;

@@ -28,7 +28,7 @@ namespace VoiceTranslator
                     // The theme is read on every get and set, so a theme change switches which
                     // stored slot each property maps to.
                     return
-                        !((System.Windows.Visibility)this.Resources["PhoneLightThemeVisibility"] ==
+                        !((System.Windows.Visibility)Application.Current.Resources["PhoneLightThemeVisibility"] ==
                           System.Windows.Visibility.Visible);
                 }
                 catch

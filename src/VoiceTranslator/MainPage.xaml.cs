@@ -528,7 +528,7 @@ namespace VoiceTranslator
             }
             catch (Exception)
             {
-                waitIndicator1.Hide();
+                base.Dispatcher.BeginInvoke(() => UpdateRecordButton(true));
             }
         }
 
@@ -554,7 +554,7 @@ namespace VoiceTranslator
             }
             catch (Exception)
             {
-                waitIndicator1.Hide();
+                base.Dispatcher.BeginInvoke(() => UpdateRecordButton(true));
             }
         }
 
@@ -600,7 +600,7 @@ namespace VoiceTranslator
             }
             catch (Exception)
             {
-                waitIndicator1.Hide();
+                base.Dispatcher.BeginInvoke(() => UpdateRecordButton(true));
             }
 
         }
@@ -670,7 +670,11 @@ namespace VoiceTranslator
                     _speakingText = SplitString(transText.Text, 200);
                     if (_speakingText.Count > 0)
                         Speak(_speakingText.Dequeue(), _dstLangID);
+                    else
+                        UpdateRecordButton(true);
                 }
+                else
+                    UpdateRecordButton(true);
             }
             else
                 UpdateRecordButton(true);
@@ -754,6 +758,8 @@ namespace VoiceTranslator
                 mediaElement1.Volume = Math.Log10(_settings.VolumeSetting) - 1;
                 _settings.MediaElementSource = src;
             }
+            else
+                UpdateRecordButton(true);
         }
 
         /// <summary>

@@ -153,6 +153,12 @@ namespace VoiceTranslator.Tests
             Assert.NotEqual("", Text("recText"));
             Assert.NotEqual("", Text("transText"));
             Assert.Equal(Text("transText"), Spoken(Played()[0]));
+
+            // A recognition request that fails returns the app to idle.
+            Phones.StopServers();
+            Do("mic " + Speech(), "type recText ", "hold recordButton 3");
+            Until(() => Text("recordButton") == Idle && Named<UIElement>("waitIndicator1").Visibility == Visibility.Collapsed);
+            Assert.Equal("", Text("recText"));
         }
 
         [Fact]
@@ -230,6 +236,12 @@ namespace VoiceTranslator.Tests
             Do("tap muteButton");
             Assert.False(media.IsMuted);
             Assert.Equal("icons/MB_0015_sound.png", ((BitmapImage)mute.Image).UriSource.OriginalString);
+
+            // Under the light theme, which the phone tells in its resources, the button shows the
+            // inverted icons.
+            phone.Dispatcher.Invoke(() => Application.Current.Resources["PhoneLightThemeVisibility"] = Visibility.Visible);
+            Do("tap muteButton");
+            Assert.Equal("icons/MB_0015_sound_mute_inv.png", ((BitmapImage)mute.GetValue(VoiceTranslator.ImageButton.ImageProperty)).UriSource.OriginalString);
         }
 
         [Fact]

@@ -21,21 +21,32 @@ namespace VoiceTranslator.Tests
     internal static class Phones
     {
         private static IDisposable services;
+        private static int port;
 
         internal static Gestures Boot(TextWriter output)
         {
-            if (services == null)
+            if (port == 0)
             {
                 TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
-                services = Services.Servers.Start(port);
             }
+            if (services == null)
+                services = Services.Servers.Start(port);
             Gestures phone = new Gestures(output);
             phone.Boot();
             return phone;
+        }
+
+        /// <summary>
+        /// Takes the servers off the network until the next Boot starts them again on the same port.
+        /// </summary>
+        internal static void StopServers()
+        {
+            services.Dispose();
+            services = null;
         }
 
         /// <summary>
