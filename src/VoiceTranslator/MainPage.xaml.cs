@@ -102,25 +102,25 @@ namespace VoiceTranslator
             ApplicationBar.MenuItems.Add(menuItem);
 
 
-            ApplicationBarIconButton appBarButton1 = new ApplicationBarIconButton(new Uri("/icons/appbar.refresh.rest.png", UriKind.Relative));
-            appBarButton1.Text = "互换";
-            appBarButton1.Click += new EventHandler(ApplicationBarIconButton_Click);
-            ApplicationBar.Buttons.Add(appBarButton1);
+            ApplicationBarIconButton swapButton = new ApplicationBarIconButton(new Uri("/icons/appbar.refresh.rest.png", UriKind.Relative));
+            swapButton.Text = "互换";
+            swapButton.Click += new EventHandler(SwapButton_Click);
+            ApplicationBar.Buttons.Add(swapButton);
 
-            ApplicationBarIconButton appBarButton2 = new ApplicationBarIconButton(new Uri("/icons/appbar.translate.png", UriKind.Relative));
-            appBarButton2.Text = "翻译";
-            appBarButton2.Click += new EventHandler(ApplicationBarIconButton_Click_2);
-            ApplicationBar.Buttons.Add(appBarButton2);
+            ApplicationBarIconButton translateButton = new ApplicationBarIconButton(new Uri("/icons/appbar.translate.png", UriKind.Relative));
+            translateButton.Text = "翻译";
+            translateButton.Click += new EventHandler(TranslateButton_Click);
+            ApplicationBar.Buttons.Add(translateButton);
 
-            ApplicationBarIconButton appBarButton3 = new ApplicationBarIconButton(new Uri("/icons/appbar.sound.lips.png", UriKind.Relative));
-            appBarButton3.Text = "再次听取";
-            appBarButton3.Click += new EventHandler(ApplicationBarIconButton_Click_1);
-            ApplicationBar.Buttons.Add(appBarButton3);
+            ApplicationBarIconButton playAgainButton = new ApplicationBarIconButton(new Uri("/icons/appbar.sound.lips.png", UriKind.Relative));
+            playAgainButton.Text = "再次听取";
+            playAgainButton.Click += new EventHandler(PlayAgainButton_Click);
+            ApplicationBar.Buttons.Add(playAgainButton);
 
-            ApplicationBarIconButton appBarButton4 = new ApplicationBarIconButton(new Uri("/icons/appbar.feature.settings.rest.png", UriKind.Relative));
-            appBarButton4.Text = "设置";
-            appBarButton4.Click += new EventHandler(ApplicationBarIconButton_Click_3);
-            ApplicationBar.Buttons.Add(appBarButton4);
+            ApplicationBarIconButton settingsButton = new ApplicationBarIconButton(new Uri("/icons/appbar.feature.settings.rest.png", UriKind.Relative));
+            settingsButton.Text = "设置";
+            settingsButton.Click += new EventHandler(SettingsButton_Click);
+            ApplicationBar.Buttons.Add(settingsButton);
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace VoiceTranslator
         {
             if (e.Key == System.Windows.Input.Key.Enter)
             {
-                ApplicationBarIconButton_Click_2(this, null);
+                TranslateButton_Click(this, null);
             }
         }
 
@@ -831,7 +831,7 @@ namespace VoiceTranslator
         }
 
         // Menu: Swap 
-        private void ApplicationBarIconButton_Click(object sender, EventArgs e)
+        private void SwapButton_Click(object sender, EventArgs e)
         {
             // Swapping clears the audio source, so "play again" cannot replay speech in the old
             // target language.
@@ -853,7 +853,7 @@ namespace VoiceTranslator
         }
 
         // Menu: Play
-        private void ApplicationBarIconButton_Click_1(object sender, EventArgs e)
+        private void PlayAgainButton_Click(object sender, EventArgs e)
         {
             if (_settings.ShutterButtonSetting)
                 viewfinderBrush.SetSource(mediaElement1);
@@ -887,7 +887,7 @@ namespace VoiceTranslator
         }
 
         // Menu: Translate
-        private void ApplicationBarIconButton_Click_2(object sender, EventArgs e)
+        private void TranslateButton_Click(object sender, EventArgs e)
         {
             // just to refresh text of all bindings
             this.Focus();
@@ -901,7 +901,7 @@ namespace VoiceTranslator
         }
 
         // Menu: Settings
-        private void ApplicationBarIconButton_Click_3(object sender, EventArgs e)
+        private void SettingsButton_Click(object sender, EventArgs e)
         {
             // The source is saved and cleared before leaving, so playback does not continue on the
             // settings page and can be restored when the user returns.
