@@ -446,10 +446,10 @@ namespace VoiceTranslator
             {
                 using (IsolatedStorageFileStream flacStream = new IsolatedStorageFileStream("temp.flac", FileMode.Create, _isf))
                 {
-                    using (Stream er = new FlacBox.WaveOverFlacStream(flacStream, FlacBox.WaveOverFlacStreamMode.Encode))
+                    using (Stream encoder = new FlacBox.WaveOverFlacStream(flacStream, FlacBox.WaveOverFlacStreamMode.Encode))
                     {
                         // copy the Wave data stream to flac stream
-                        CopyStreams(outStr, er);
+                        CopyStreams(outStr, encoder);
                     }
                 }
             }
@@ -460,16 +460,16 @@ namespace VoiceTranslator
 
         static int CopyStreams(Stream inStream, Stream outStream)
         {
-            int num = 0;
+            int total = 0;
             byte[] buffer = new byte[0x1000];
-            int num2 = inStream.Read(buffer, 0, buffer.Length);
-            while (num2 > 0)
+            int read = inStream.Read(buffer, 0, buffer.Length);
+            while (read > 0)
             {
-                outStream.Write(buffer, 0, num2);
-                num2 = inStream.Read(buffer, 0, buffer.Length);
-                num += num2;
+                outStream.Write(buffer, 0, read);
+                read = inStream.Read(buffer, 0, buffer.Length);
+                total += read;
             }
-            return num;
+            return total;
         }
 
         /// <summary>
@@ -479,13 +479,13 @@ namespace VoiceTranslator
         /// </summary>
         public void WriteWavHeader(Stream stream, int sampleRate)
         {
-            Encoding _enc = Encoding.UTF8;
+            Encoding encoding = Encoding.UTF8;
 
-            stream.Write(_enc.GetBytes("RIFF"), 0, 4);
-            stream.Write(BitConverter.GetBytes((Int32)0), 0, 4);
-            stream.Write(_enc.GetBytes("WAVE"), 0, 4);
+            stream.Write(encoding.GetBytes("RIFF"), 0, 4);
+            stream.Write(BitConverter.GetBytes(0), 0, 4);
+            stream.Write(encoding.GetBytes("WAVE"), 0, 4);
 
-            stream.Write(_enc.GetBytes("fmt "), 0, 4);
+            stream.Write(encoding.GetBytes("fmt "), 0, 4);
             stream.Write(BitConverter.GetBytes(16), 0, 4);
             stream.Write(BitConverter.GetBytes((Int16)1), 0, 2);
             stream.Write(BitConverter.GetBytes((Int16)1), 0, 2);
@@ -494,8 +494,8 @@ namespace VoiceTranslator
             stream.Write(BitConverter.GetBytes((Int16)2), 0, 2);
             stream.Write(BitConverter.GetBytes((Int16)16), 0, 2);
 
-            stream.Write(_enc.GetBytes("data"), 0, 4);
-            stream.Write(BitConverter.GetBytes((Int32)0), 0, 4);
+            stream.Write(encoding.GetBytes("data"), 0, 4);
+            stream.Write(BitConverter.GetBytes(0), 0, 4);
         }
 
         /// <summary>
@@ -747,8 +747,8 @@ namespace VoiceTranslator
                 // Non-Latin text therefore travels byte-exact.
                 var bytes = Encoding.UTF8.GetBytes(Text);
                 var hex = BitConverter.ToString(bytes);
-                var hex2 = "%" + hex.Replace("-", "%");
-                var src = "http://drarilin.example/tts/translate.mp3?q=" + hex2 + "&tl=" + LangID + "&ie=UTF-8";
+                var escaped = "%" + hex.Replace("-", "%");
+                var src = "http://drarilin.example/tts/translate.mp3?q=" + escaped + "&tl=" + LangID + "&ie=UTF-8";
                 // Clearing _startup here means the MediaOpened for this source counts as a real
                 // playback, not the startup open that gets stopped.
                 _startup = false;
@@ -835,9 +835,9 @@ namespace VoiceTranslator
         {
             // Swapping clears the audio source, so "play again" cannot replay speech in the old
             // target language.
-            int r = _settings.SrcLangIndexSetting;
+            int srcIndex = _settings.SrcLangIndexSetting;
             _settings.SrcLangIndexSetting = _settings.DstLangIndexSetting;
-            _settings.DstLangIndexSetting = r;
+            _settings.DstLangIndexSetting = srcIndex;
 
             fromLanguage.DataContext = _settings.FromLanguage;
             toLanguage.DataContext = _settings.ToLanguage;
@@ -988,11 +988,11 @@ namespace VoiceTranslator
         {
             if (selButton != null && this.langList.SelectedItem != null)
             {
-                int _index = AppSettings.LangSource.IndexOf((Language)(this.langList.SelectedItem));
+                int index = AppSettings.LangSource.IndexOf((Language)(this.langList.SelectedItem));
                 if (selButton == fromLanguage)
-                    _settings.SrcLangIndexSetting = _index;
+                    _settings.SrcLangIndexSetting = index;
                 else
-                    _settings.DstLangIndexSetting = _index;
+                    _settings.DstLangIndexSetting = index;
                 selButton = null;
 
                 fromLanguage.DataContext = _settings.FromLanguage;
@@ -1021,7 +1021,7 @@ namespace VoiceTranslator
         private bool IsSilent(MemoryStream stream)
         {
             byte[] buffer = stream.GetBuffer();
-            Int16[] sss = new Int16[buffer.Length / 2];
+            Int16[] samples = new Int16[buffer.Length / 2];
 
             for (int i = 5000; i < buffer.Length; i += 2)
             {
@@ -1031,18 +1031,18 @@ namespace VoiceTranslator
                 // changes the result. Zero is kept as zero.
                 if (sample != 0)
                     sample = Convert.ToInt16(~sample | 1);
-                sss[i / 2] = sample;
+                samples[i / 2] = sample;
             }
 
-            int m = (from s in sss where s >= 2000 select s).Count();
-            int n = (from s in sss where s <= -2000 select s).Count();
+            int high = (from s in samples where s >= 2000 select s).Count();
+            int low = (from s in samples where s <= -2000 select s).Count();
 
-            return m < 1000 && n < 1000;
+            return high < 1000 && low < 1000;
         }
 
         private void ShowAdvertising()
         {
-            if (_rnd.Next(2) == 1 && image1.Opacity <= 0.1 && image1.Opacity <= 0.1 && langList.Visibility == Visibility.Collapsed)
+            if (_rnd.Next(2) == 1 && image1.Opacity <= 0.1 && langList.Visibility == Visibility.Collapsed)
                 Ad1FadeIn.Begin();
             else if(image1.Opacity > 0.9)
                 Ad1FadeOut.Begin();
@@ -1134,7 +1134,7 @@ namespace VoiceTranslator
 
             // Pin to start...
             string title = string.Format("{0}-{1}", GetLangName(_settings.SrcLangIndexSetting), GetLangName(_settings.DstLangIndexSetting));
-            ShellTileData TileToFind = new StandardTileData
+            ShellTileData tileData = new StandardTileData
             {
                 Title = title,
                 Count = null,
@@ -1145,7 +1145,7 @@ namespace VoiceTranslator
             {
                 // Creating a tile that already exists for this URI throws, and the exception is
                 // ignored.
-                ShellTile.Create(new Uri(string.Format("/MainPage.xaml?srcLang={0}&dstLang={1}", _srcLangID, _dstLangID), UriKind.Relative), TileToFind);
+                ShellTile.Create(new Uri(string.Format("/MainPage.xaml?srcLang={0}&dstLang={1}", _srcLangID, _dstLangID), UriKind.Relative), tileData);
             }
             catch
             {
