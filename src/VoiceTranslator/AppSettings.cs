@@ -174,7 +174,7 @@ namespace VoiceTranslator
         /// <summary>
         /// Cache of the last value read or written. The getter still reads storage on every call.
         /// </summary>
-        static int sIdx = 49;
+        static int sIdx = SrcLangSettingDefault;
         public int SrcLangIndexSetting
         {
             get
@@ -193,7 +193,7 @@ namespace VoiceTranslator
         const string DstLangSettingKeyName = "DstLangIdx";
         const int DstLangSettingDefault = 15;
 
-        static int dIdx = 15;
+        static int dIdx = DstLangSettingDefault;
         public int DstLangIndexSetting
         {
             get

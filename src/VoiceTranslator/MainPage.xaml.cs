@@ -717,7 +717,7 @@ namespace VoiceTranslator
             if (!System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
             {
                 UpdateRecordButton(true);
-                MessageBox.Show("\r\nVoiceTranslator+ requires network access...\r\n\r\nPlease, turn on WiFi or cellular connection!", "Warning", MessageBoxButton.OK);
+                MessageBox.Show(AppSettings.NetworkWarning, "Warning", MessageBoxButton.OK);
                 return;
             }
 
@@ -726,7 +726,7 @@ namespace VoiceTranslator
             if (!MediaPlayer.GameHasControl)
             {
                 if (!_settings.PauseMusicSetting)
-                    result = MessageBox.Show("Phone is playing music now.\r\nTTS feature requires access to media player.\r\n\r\nWould you like to pause music and listen translation?", "Question", MessageBoxButton.OKCancel);
+                    result = MessageBox.Show(AppSettings.MediaPlayerWarning, "Question", MessageBoxButton.OKCancel);
                 if (result == MessageBoxResult.OK)
                 {
                     MediaPlayer.Pause();
@@ -869,7 +869,7 @@ namespace VoiceTranslator
                 if (!MediaPlayer.GameHasControl)
                 {
                     if (!_settings.PauseMusicSetting)
-                        result = MessageBox.Show("Phone is playing music now.\r\nTTS feature requires access to media player.\r\n\r\nWould you like to pause music and listen translation?", "Question", MessageBoxButton.OKCancel);
+                        result = MessageBox.Show(AppSettings.MediaPlayerWarning, "Question", MessageBoxButton.OKCancel);
                     if (result == MessageBoxResult.OK)
                     {
                         MediaPlayer.Pause();
@@ -930,7 +930,7 @@ namespace VoiceTranslator
 
             if (_settings.FirstRunSetting == true)
             {
-                MessageBox.Show("New in version 1.5:\r\n\r\n- you may pin current languages pair to the Start menu now;\r\n- now you are able to mute translation by clicking icon;\r\n\r\nDEVELOPERS NOTE:\r\n\r\nAdvertising revenue from Microsoft pubCenter dramatically decreased last months :(\r\nCould you please support future development of VoiceTranslator by buying \'Plus\' version, just for 99¢?\r\n\r\nThank you!", "Update information", MessageBoxButton.OK);
+                MessageBox.Show(AppSettings.DevelopersNote, "Update information", MessageBoxButton.OK);
                 _settings.FirstRunSetting = false;
             }
             else
