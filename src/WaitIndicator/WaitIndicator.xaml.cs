@@ -96,8 +96,8 @@ namespace WaitIndicator
             {
                 // One point per 16-bit sample, centred: with Width 440 and 200 bytes (100
                 // samples), x starts at (440 - 100) / 2 = 170.
-                int width = (int)(this.Width - rawData.Length / 2) / 2;
-                int height = (int)this.Height / 3;
+                int left = (int)(this.Width - rawData.Length / 2) / 2;
+                int baseline = (int)this.Height / 3;
                 for (int i = 0; i < rawData.Length; i += 2)
                 {
                     // Each byte pair is one sample, so rawData must have an even length; an odd
@@ -111,7 +111,7 @@ namespace WaitIndicator
                     }
                     // value / 512 maps the 16-bit range to about ±64 px, and Math.Max keeps every
                     // point at least 10 px below the top.
-                    pointColl.Add(new Point(i / 2 + width, Math.Max(10, height + value/512)));
+                    pointColl.Add(new Point(i / 2 + left, Math.Max(10, baseline + value/512)));
                 }
             }
             Waveform.Points = pointColl;
